@@ -14,7 +14,6 @@ using System.IO;
 using System.Windows.Threading;
 using NGSolutionGlobals;
 using NGSolutionGlobals.DeviceElements;
-using NGSolutionGlobals.LayoutConstraints;
 using NGStartTabContent;
 using NGConfigTabContent;
 using NGCustomControls;

@@ -191,9 +191,9 @@ namespace NGMasterPresenation
             configPopupDialog.SetDialogDisplayType(GlobalEnumerations.LoadDialogType.GlobalCheckForUpdatesDialog, _InfoCheckForUpdates);
             configPopupDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
             configPopupDialog.ShowDialog();
-            // DataObject set to true means the dialog needs the application to close, for example
+            // ReturnDataObject set to true means the dialog needs the application to close, for example
             // so an update can install. The close still goes through CloseApplication.
-            if ((configPopupDialog.DataObject != null) && ((bool)configPopupDialog.DataObject == true)) {
+            if ((configPopupDialog.ReturnDataObject != null) && ((bool)configPopupDialog.ReturnDataObject == true)) {
                 ucMainTabController_CloseApplicationCalled();
             }
             configPopupDialog = null;
@@ -283,7 +283,7 @@ namespace NGMasterPresenation
             Dialog.Owner = this as Window;
             Dialog.ShowDialog();
 
-            if (Dialog.ActionType == GlobalEnumerations.MessageActionType.Ok)
+            if (Dialog.ActionType == GlobalEnumerations.MessageActionType.ActionOK)
                 ucGlobalToolsNav_GlobalCheckForUpdates();
 
             Dialog = null;
@@ -335,13 +335,13 @@ namespace NGMasterPresenation
 
                 // If the user declines the offered updates, the manager's update process is
                 // cancelled.
-                if (Dialog.ActionType == GlobalEnumerations.MessageActionType.Yes) {
+                if (Dialog.ActionType == GlobalEnumerations.MessageActionType.ActionYes) {
                     ConfigPopupDialog configPopupDialog = new ConfigPopupDialog();
                     _InfoCheckForUpdates = _AutoCheckUpdates.UpdateInfo;
                     configPopupDialog.SetDialogDisplayType(GlobalEnumerations.LoadDialogType.GlobalCheckForUpdatesDialog, _InfoCheckForUpdates);
                     configPopupDialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
                     configPopupDialog.ShowDialog();
-                    if ((configPopupDialog.DataObject != null) && ((bool)configPopupDialog.DataObject == true)) {
+                    if ((configPopupDialog.ReturnDataObject != null) && ((bool)configPopupDialog.ReturnDataObject == true)) {
                         ucMainTabController_CloseApplicationCalled();
                     }
                     configPopupDialog = null;
@@ -395,7 +395,7 @@ namespace NGMasterPresenation
             String Firmware = String.Empty;
             String PluginName = String.Empty;
 
-            ShowPluginImportMessage(ApplicationManager.GetManager().ImportPlugin(filename, ref Firmware, ref PluginName), Firmware, PluginName);
+            ShowPluginImportMessage(ApplicationManager.GetManager().ImportPlugin(filename, ref Firmware, ref PluginName), PluginName, Firmware);
         }
 
         private void ucMainTabController_CloseApplicationCalled()
@@ -437,7 +437,7 @@ namespace NGMasterPresenation
                     Mouse.OverrideCursor = Cursors.Wait;
                     GlobalEnumerations.IOReturnCodes RetVal = ApplicationManager.GetManager().ImportPlugin(PluginFileName[i], ref Firmware, ref PluginName);
                     Mouse.OverrideCursor = Cursors.Arrow;
-                    ShowPluginImportMessage(RetVal, Firmware, PluginName);
+                    ShowPluginImportMessage(RetVal, PluginName, Firmware);
                 }
             }
         }

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using NGApplicationManager;
+using NGDialogs;
+using NGSolutionGlobals;
+
+namespace NGDataView
+{
+    /// <summary>The data formatting rule library: import a rule file, delete a rule.</summary>
+    public partial class DataFormattinLibrary : UserControl
+    {
+        public DataFormattinLibrary()
+        {
+            InitializeComponent();
+            ShowRules();
+        }
+
+        private void ShowRules()
+        {
+            lbRules.ItemsSource = ApplicationManager.GetManager().GetRules().Values.OrderBy(r => r.Id).ToList();
+        }
+
+        private void btnImport_Click(object sender, RoutedEventArgs e)
+        {
+            string[] files = NGCommonDialogs.OpenConfiguration(null, "Rule files (*.ngrule;*.xml)|*.ngrule;*.xml", false);
+            if (files == null)
+            {
+                return;
+            }
+            Dictionary<int, ADFRule> rules;
+            GlobalEnumerations.IOReturnCodes result = ApplicationManager.GetManager().ImportADFRule(files[0], chkReplace.IsChecked == true, out rules);
+            MessageDialog dialog = new MessageDialog();
+            dialog.SetMessageDialogType(result == GlobalEnumerations.IOReturnCodes.RETURN_INVALID_DATA ? GlobalEnumerations.MessageDialogType.InvalidRuleError : GlobalEnumerations.MessageDialogType.RuleImportSuccessful, files[0]);
+            dialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
+            dialog.ShowDialog();
+            ShowRules();
+        }
+
+        private void btnDelete_Click(object sender, RoutedEventArgs e)
+        {
+            ADFRule rule = lbRules.SelectedItem as ADFRule;
+            if (rule != null)
+            {
+                ApplicationManager.GetManager().DeleteRule(rule.Id);
+                ShowRules();
+            }
+        }
+    }
+}
