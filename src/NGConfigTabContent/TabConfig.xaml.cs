@@ -140,9 +140,10 @@ namespace NGConfigTabContent
             }
         }
 
+        /// <summary>A change the user types marks the configuration unsaved; one the screen makes does not.</summary>
         private void Value_Changed(object sender, TextChangedEventArgs e)
         {
-            if (!_Showing)
+            if (!_Showing && ((TextBox)sender).IsKeyboardFocusWithin)
             {
                 IsSaved = false;
             }

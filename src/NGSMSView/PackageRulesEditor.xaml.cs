@@ -57,16 +57,16 @@ namespace NGSMSView
             Action fillFirmware = () => firmware.ItemsSource = ApplicationManager.GetManager().GetPlugIns().Where(p => p.Model == rule.Model)
                 .SelectMany(p => p.ScannerPlugInVersionList.Keys.Concat(new[] { p.Firmware })).Distinct().ToList();
             fillFirmware();
-            model.SelectionChanged += (s, e) =>
+            Action<string> setModel = chosen => Update(() =>
             {
-                rule.Model = model.SelectedItem as string ?? "";
+                rule.Model = chosen;
                 fillFirmware();
-                Changed?.Invoke(this, EventArgs.Empty);
-            };
-            model.LostFocus += (s, e) => Update(() => rule.Model = model.Text, rule.Model != model.Text);
-            configuration.TextChanged += (s, e) => Update(() => rule.Configuration = configuration.Text, true);
+            }, chosen != null && chosen != rule.Model);
+            model.SelectionChanged += (s, e) => setModel(model.SelectedItem as string);
+            model.LostFocus += (s, e) => setModel(model.Text);
+            configuration.TextChanged += (s, e) => Update(() => rule.Configuration = configuration.Text, rule.Configuration != configuration.Text);
             firmware.LostFocus += (s, e) => Update(() => rule.Firmware = firmware.Text, rule.Firmware != firmware.Text);
-            firmware.SelectionChanged += (s, e) => Update(() => rule.Firmware = firmware.SelectedItem as string ?? "", true);
+            firmware.SelectionChanged += (s, e) => Update(() => rule.Firmware = (string)firmware.SelectedItem, firmware.SelectedItem != null && (string)firmware.SelectedItem != rule.Firmware);
             browse.Click += (s, e) =>
             {
                 string[] files = NGCommonDialogs.OpenConfiguration(ApplicationManager.GetManager().Resources.GetSettingNode("/appconfig/settings/file/configuration/location"),
