@@ -69,11 +69,6 @@ namespace NGApplicationManager
 
         public static class Paths
         {
-            public static string UserDataPath
-            {
-                get { return GetManager().UserDataFolder; }
-            }
-
             public static string StatisticsPath
             {
                 get { return Path.GetFullPath(GetManager().Resources.GetSettingNode("/appconfig/settings/file/statistics/location")); }

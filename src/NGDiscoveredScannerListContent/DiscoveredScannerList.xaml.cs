@@ -34,6 +34,10 @@ namespace NGDiscoveredScannerListContent
             Loaded += (s, e) => ListScanners();
         }
 
+        /// <summary>
+        /// The list serves the device configurator, the one context there is, so the context
+        /// changes nothing here.
+        /// </summary>
         public void SetScannerContext(GlobalEnumerations.ScannerContext context)
         {
         }
