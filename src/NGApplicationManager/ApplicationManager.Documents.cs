@@ -154,7 +154,7 @@ namespace NGApplicationManager
         public GlobalEnumerations.ScannerObjectStates GetScannerStatistics(string path, out StatScanner stats)
         {
             GlobalEnumerations.ScannerObjectStates state;
-            stats = new StatScanner { FileName = path };
+            stats = new StatScanner();
             XElement root = LoadXml(path, out state);
             if (state == GlobalEnumerations.ScannerObjectStates.ScannerExceptionError || (root != null && root.Name != "statistics"))
             {
@@ -190,7 +190,6 @@ namespace NGApplicationManager
         {
             new XElement("statistics", new XAttribute("model", stats.Model), new XAttribute("serial", stats.SerialNumber), new XAttribute("firmware", stats.Firmware ?? ""),
                 stats.Counters.Select(c => new XElement("counter", new XAttribute("name", c.Key), new XAttribute("value", c.Value ?? "")))).Save(path);
-            stats.FileName = path;
             stats.IsSavedToPC = true;
             AddToRecentFileList(path, GlobalEnumerations.FileTypes.StatFile);
         }

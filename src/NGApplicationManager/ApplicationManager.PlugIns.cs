@@ -35,7 +35,7 @@ namespace NGApplicationManager
             {
                 return null;
             }
-            ScannerPlugIn plugin = new ScannerPlugIn { Model = model, Firmware = firmware, FileName = file, IsAvailable = true, Status = GlobalEnumerations.ScannerPluginStatuses.Available };
+            ScannerPlugIn plugin = new ScannerPlugIn { Model = model, Firmware = firmware, IsAvailable = true, Status = GlobalEnumerations.ScannerPluginStatuses.Available };
             foreach (XElement version in root.Elements("version"))
             {
                 GlobalEnumerations.FirmwareDownloadCapabilities capability;

@@ -101,7 +101,6 @@ namespace NGSolutionGlobals
         public string Model { get; set; } = "";
         public string SerialNumber { get; set; } = "";
         public string Firmware { get; set; } = "";
-        public string FileName { get; set; } = "";
         public RSMScanner Scanner { get; set; }
         public List<KeyValuePair<string, string>> Counters { get; } = new List<KeyValuePair<string, string>>();
     }

@@ -10,7 +10,6 @@ namespace NGSolutionGlobals.DeviceElements
     {
         public string Model { get; set; } = "";
         public string Firmware { get; set; } = "";
-        public string FileName { get; set; } = "";
         public bool IsAvailable { get; set; }
         public GlobalEnumerations.ScannerPluginStatuses Status { get; set; } = GlobalEnumerations.ScannerPluginStatuses.NotAvailable;
         public Dictionary<string, ScannerPlugInVersion> ScannerPlugInVersionList { get; } = new Dictionary<string, ScannerPlugInVersion>();
