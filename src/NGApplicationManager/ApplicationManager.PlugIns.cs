@@ -63,8 +63,13 @@ namespace NGApplicationManager
         /// <summary>The newest imported plug-in of a model, or an unavailable one.</summary>
         public ScannerPlugIn GetLatestPlugIn(string model)
         {
+            return Latest(model, p => true);
+        }
+
+        private ScannerPlugIn Latest(string model, Func<ScannerPlugIn, bool> filter)
+        {
             ScannerPlugIn latest = null;
-            foreach (ScannerPlugIn plugin in GetPlugIns().Where(p => p.Model == model))
+            foreach (ScannerPlugIn plugin in GetPlugIns().Where(p => p.Model == model && filter(p)))
             {
                 if (latest == null || CompareFirmware(latest.Firmware, plugin.Firmware) == GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)
                 {
@@ -81,8 +86,8 @@ namespace NGApplicationManager
         }
 
         /// <summary>
-        /// The plug-in for the scanner's model and firmware. A cradle with no paired scanner has
-        /// none: status NoPairedScanner.
+        /// The newest plug-in of the scanner's model that serves its firmware (its own firmware
+        /// or one it lists). A cradle with no paired scanner has none: status NoPairedScanner.
         /// </summary>
         public ScannerPlugIn GetSupportedPlugin(RSMScanner scanner)
         {
@@ -94,7 +99,7 @@ namespace NGApplicationManager
                     return new ScannerPlugIn { Model = scanner.Model, Status = GlobalEnumerations.ScannerPluginStatuses.NoPairedScanner };
                 }
             }
-            return GetPlugIn(scanner.Model, scanner.Firmware) ?? new ScannerPlugIn { Model = scanner.Model };
+            return Latest(scanner.Model, p => p.Firmware == scanner.Firmware || p.ScannerPlugInVersionList.ContainsKey(scanner.Firmware));
         }
 
         /// <summary>

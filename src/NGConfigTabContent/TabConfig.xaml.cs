@@ -67,9 +67,14 @@ namespace NGConfigTabContent
             {
                 plugin = scanner.LatestPlugIn;
             }
+            if (!plugin.IsAvailable)
+            {
+                MessageBox.Show("No plug-in is imported for the scanner " + scanner.Model + ".");
+                return false;
+            }
             Dictionary<string, string> values;
             RSMStatus status = manager.RSMControl.ReadParameters(scanner, out values);
-            if (status != RSMStatus.Ok || !plugin.IsAvailable)
+            if (status != RSMStatus.Ok)
             {
                 MessageBox.Show("The scanner " + scanner.Model + " " + scanner.SerialNumber + " could not be read (" + status + ").");
                 return false;

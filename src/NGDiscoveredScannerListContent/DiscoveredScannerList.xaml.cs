@@ -7,17 +7,18 @@ using System.Windows.Controls;
 using NGApplicationManager;
 using NGScannerCommunication;
 using NGSolutionGlobals;
+using NGSolutionGlobals.DeviceElements;
 
 namespace NGDiscoveredScannerListContent
 {
     /// <summary>
     /// The Discovered Scanners tab: the attached scanners, followed as they arrive and leave.
     /// Configure raises GetRSMScanner; Load sends the chosen configuration file to the selected
-    /// scanners; Update firmware sends each its latest plug-in's firmware.
+    /// scanners; Update firmware sends each the newest firmware its latest plug-in may send, when
+    /// that is newer than the scanner's.
     /// </summary>
     public partial class DiscoveredScannerList : UserControl
     {
-        private GlobalEnumerations.FindScannerMode _Mode;
         private Thread _Worker;
         private volatile bool _Abort;
 
@@ -42,14 +43,12 @@ namespace NGDiscoveredScannerListContent
         {
         }
 
+        /// <summary>
+        /// The tab offers every action whatever mode opened it, and an open tab is reused in
+        /// either mode, so the mode changes nothing here.
+        /// </summary>
         public void SetScannerAction(GlobalEnumerations.FindScannerMode mode)
         {
-            _Mode = mode;
-            txtMode.Text = mode == GlobalEnumerations.FindScannerMode.UpdateFirmwareMode
-                ? "Select the scanners whose firmware to update."
-                : "Select a scanner to configure, or scanners to load a configuration onto.";
-            btnFirmware.Visibility = mode == GlobalEnumerations.FindScannerMode.UpdateFirmwareMode ? Visibility.Visible : Visibility.Collapsed;
-            btnConfigure.Visibility = btnLoad.Visibility = mode == GlobalEnumerations.FindScannerMode.ShowAll ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void Control_ScannersChanged(object sender, EventArgs e)
@@ -133,8 +132,25 @@ namespace NGDiscoveredScannerListContent
                 {
                     return "no plug-in";
                 }
-                RSMStatus status = ApplicationManager.GetManager().RSMControl.UpdateFirmware(scanner, scanner.LatestPlugIn.Firmware, null, () => _Abort);
-                return status == RSMStatus.Ok ? "firmware " + scanner.LatestPlugIn.Firmware + " sent" : "firmware update " + status;
+                ApplicationManager manager = ApplicationManager.GetManager();
+                ScannerPlugInVersion newest = null;
+                foreach (ScannerPlugInVersion version in scanner.LatestPlugIn.ScannerPlugInVersionList.Values.Where(v => v.FirmwareDownloadCapability != GlobalEnumerations.FirmwareDownloadCapabilities.NONE))
+                {
+                    if (newest == null || manager.CompareFirmware(newest.Firmware, version.Firmware) == GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)
+                    {
+                        newest = version;
+                    }
+                }
+                if (newest == null)
+                {
+                    return "the plug-in offers no firmware that can be sent";
+                }
+                if (manager.CompareFirmware(scanner.Firmware, newest.Firmware) != GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)
+                {
+                    return "firmware " + scanner.Firmware + " is not older than " + newest.Firmware + ", the newest the plug-in offers";
+                }
+                RSMStatus status = manager.RSMControl.UpdateFirmware(scanner, newest.Firmware, null, () => _Abort);
+                return status == RSMStatus.Ok ? "firmware " + newest.Firmware + " sent" : "firmware update " + status;
             });
         }
 

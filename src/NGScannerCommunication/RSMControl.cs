@@ -26,7 +26,7 @@ namespace NGScannerCommunication
         /// <summary>Gives the newest imported plug-in of a model (set by the application manager).</summary>
         public Func<string, ScannerPlugIn> LatestPlugInLookup { get; set; }
 
-        /// <summary>Raised when scanners arrive or leave while ListenForScanners is on.</summary>
+        /// <summary>Raised when scanners arrive, change or leave while ListenForScanners is on.</summary>
         public event EventHandler ScannersChanged;
 
         public RSMControl()

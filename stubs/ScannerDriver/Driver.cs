@@ -161,6 +161,7 @@ namespace ScannerDriver
                 _Watcher = new FileSystemWatcher(DevicesFolder, "*.xml");
                 _Watcher.Created += (s, e) => DevicesChanged?.Invoke(this, EventArgs.Empty);
                 _Watcher.Deleted += (s, e) => DevicesChanged?.Invoke(this, EventArgs.Empty);
+                _Watcher.Changed += (s, e) => DevicesChanged?.Invoke(this, EventArgs.Empty);
                 _Watcher.Renamed += (s, e) => DevicesChanged?.Invoke(this, EventArgs.Empty);
                 _Watcher.EnableRaisingEvents = true;
             }

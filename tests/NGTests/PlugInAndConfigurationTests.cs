@@ -81,6 +81,9 @@ namespace NGTests
             Assert.True(_Env.Manager.GetSupportedPlugin(scanners[0]).IsAvailable);
             Assert.Equal("1.2", _Env.Manager.GetSupportedPlugin(scanners[0]).Firmware);
             Assert.False(_Env.Manager.GetSupportedPlugin(scanners[1]).IsAvailable);
+            string firmware = "", name = "";
+            _Env.Manager.ImportPlugin(_Env.Write("lists.ngplugin", "<plugin model='DS1' firmware='1.3'><version firmware='1.2' capability='BOTH'/><version firmware='1.3' capability='BOTH'/></plugin>"), ref firmware, ref name);
+            Assert.Equal("1.3", _Env.Manager.GetSupportedPlugin(scanners[0]).Firmware);
         }
 
         [Theory]
