@@ -257,11 +257,14 @@ namespace NGApplicationManager
             return GetSMSPackage(path, true);
         }
 
-        /// <summary>Writes an SMS package file, marks it saved and adds it to the recent files.</summary>
+        /// <summary>
+        /// Writes an SMS package file (leaving out rules without a model), marks it saved and adds
+        /// it to the recent files.
+        /// </summary>
         public void SaveSMSPackage(SMSPackage package, string path)
         {
             new XElement("smspackage", new XAttribute("name", package.Name ?? ""),
-                package.Rules.Select(r => new XElement("rule", new XAttribute("model", r.Model ?? ""), new XAttribute("configuration", r.Configuration ?? ""), new XAttribute("firmware", r.Firmware ?? "")))).Save(path);
+                package.Rules.Where(r => !string.IsNullOrEmpty(r.Model)).Select(r => new XElement("rule", new XAttribute("model", r.Model ?? ""), new XAttribute("configuration", r.Configuration ?? ""), new XAttribute("firmware", r.Firmware ?? "")))).Save(path);
             package.FileName = path;
             package.DisplayFilename = Path.GetFileName(path);
             package.Status = GlobalEnumerations.SMSPackageStates.Valid;
@@ -271,7 +274,8 @@ namespace NGApplicationManager
 
         /// <summary>
         /// Writes one staging file per rule of the package into a folder: the rule's configuration
-        /// for its model and firmware. Returns the files written.
+        /// for its model and firmware (the configuration's own where the rule has none). Returns
+        /// the files written.
         /// </summary>
         public List<string> SaveStagingFiles(SMSPackage package, string folder)
         {
@@ -289,7 +293,7 @@ namespace NGApplicationManager
                 {
                     file = Path.Combine(folder, name + "_" + i + ".ngstage");
                 }
-                ConfigurationElement(configuration, rule.Model, rule.Firmware == "" ? configuration.Firmware : rule.Firmware).Save(file);
+                ConfigurationElement(configuration, string.IsNullOrEmpty(rule.Model) ? configuration.Model : rule.Model, rule.Firmware == "" ? configuration.Firmware : rule.Firmware).Save(file);
                 written.Add(file);
             }
             package.GlobalData.IsSaved = true;

@@ -110,8 +110,8 @@ namespace NGDataView
         }
 
         /// <summary>
-        /// Asks to save unsaved data: Yes saves, No discards; true (Cancel, or a save not made)
-        /// stops the close.
+        /// Asks to save unsaved data: Yes saves, No discards it, so that it is not asked again;
+        /// true (Cancel, or a save not made) stops the close.
         /// </summary>
         public bool PromptSaveData()
         {
@@ -123,6 +123,10 @@ namespace NGDataView
             if (answer == MessageBoxResult.Yes)
             {
                 return !Save();
+            }
+            if (answer == MessageBoxResult.No)
+            {
+                _IsSaved = true;
             }
             return answer == MessageBoxResult.Cancel;
         }

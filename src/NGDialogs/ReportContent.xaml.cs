@@ -63,7 +63,16 @@ namespace NGDialogs
                 Format = ZXing.BarcodeFormat.CODE_128,
                 Options = new ZXing.Common.EncodingOptions { Height = 60, Margin = 10, PureBarcode = true }
             };
-            return new ReportBarcode { Label = label, Data = data, Image = writer.Write(data) };
+            ReportBarcode barcode = new ReportBarcode { Label = label, Data = data };
+            try
+            {
+                barcode.Image = writer.Write(data);
+            }
+            catch (System.ArgumentException)
+            {
+                // A character the barcode type cannot encode: the row keeps its label and text.
+            }
+            return barcode;
         }
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)

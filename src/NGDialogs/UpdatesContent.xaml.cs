@@ -13,7 +13,8 @@ namespace NGDialogs
     /// <summary>
     /// Lists what the update feed offers that is newer than what is here; Update fetches each
     /// chosen item: plug-ins are imported, a newer application is started and the dialog returns
-    /// true so that the program closes.
+    /// true so that the program closes (in DisplayClosingConfirmation mode only when the user
+    /// agrees).
     /// </summary>
     public partial class UpdatesContent : UserControl
     {
@@ -57,6 +58,11 @@ namespace NGDialogs
             bool closeProgram = false;
             foreach (UpdateItem item in spUpdates.Children.OfType<CheckBox>().Where(c => c.IsChecked == true).Select(c => (UpdateItem)c.Tag))
             {
+                if (item.IsApplication && _Info.AutoInstallMode == CheckForUpdatesInfo.CheckForUpdatesMode.DisplayClosingConfirmation
+                    && MessageBox.Show("Installing " + item + " closes the program. Install it now?", "Updates", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                {
+                    continue;
+                }
                 try
                 {
                     GlobalEnumerations.IOReturnCodes result = AutoCheckForUpdates.Download(item);

@@ -11,7 +11,8 @@ using NGSolutionGlobals;
 namespace NGStatisticsView
 {
     /// <summary>
-    /// A new statistics tab: lists the attached scanners; opening one reads its counters into a
+    /// A new statistics tab: lists the attached scanners whose model has a plug-in (a saved
+    /// statistics file opens only then); opening one reads its counters into a
     /// StatisticsMasterView, the first child of StatsMasterViewGrid.
     /// </summary>
     public partial class StatisticsViewScannerList : UserControl
@@ -34,7 +35,7 @@ namespace NGStatisticsView
         {
             List<RSMScanner> scanners;
             lbScanners.ItemsSource = ApplicationManager.GetManager().RSMControl.GetLocalScanners(out scanners) == RSMStatus.Ok
-                ? scanners.Where(s => s.BluetoothState <= 1).ToList()
+                ? scanners.Where(s => s.BluetoothState <= 1 && s.LatestPlugIn.IsAvailable).ToList()
                 : new List<RSMScanner>();
         }
 

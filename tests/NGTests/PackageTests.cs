@@ -39,6 +39,7 @@ namespace NGTests
             SMSPackage package = new SMSPackage { Name = "Stores" };
             package.Rules.Add(new SMSRule { Model = "DS1", Configuration = "a.ngconfig", Firmware = "1.0" });
             package.Rules.Add(new SMSRule { Model = "DS2", Configuration = "b.ngconfig", Firmware = "" });
+            package.Rules.Add(new SMSRule());
             string path = Path.Combine(_Env.Root, "stores.ngsms");
             _Env.Manager.SaveSMSPackage(package, path);
             Assert.True(package.GlobalData.IsSaved);
@@ -55,7 +56,7 @@ namespace NGTests
             string configuration = _Env.Write("front.ngconfig", "<configuration name='Front' model='DS1' firmware='1.0'><parameter id='1' value='0'/></configuration>");
             SMSPackage package = new SMSPackage { Name = "Stage" };
             package.Rules.Add(new SMSRule { Model = "DS1", Configuration = configuration, Firmware = "1.1" });
-            package.Rules.Add(new SMSRule { Model = "DS1", Configuration = configuration, Firmware = "" });
+            package.Rules.Add(new SMSRule { Model = "", Configuration = configuration, Firmware = "" });
             string drive = Path.Combine(_Env.Root, "drive");
             Directory.CreateDirectory(drive);
             List<string> written = _Env.Manager.SaveStagingFiles(package, drive);
