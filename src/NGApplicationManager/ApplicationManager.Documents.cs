@@ -407,13 +407,6 @@ namespace NGApplicationManager
             return GlobalEnumerations.IOReturnCodes.IORcSuccess;
         }
 
-        public void DeleteRule(int id)
-        {
-            Dictionary<int, ADFRule> library = GetRules();
-            library.Remove(id);
-            SaveRules(library);
-        }
-
         #endregion
     }
 }

@@ -173,13 +173,8 @@ namespace NGConfigTabContent
             }
         }
 
-        /// <summary>Saves (Save As for an untitled one); says whether it saved.</summary>
+        /// <summary>Saves (asking for a file for an untitled one); says whether it saved.</summary>
         public bool SaveOnExit()
-        {
-            return Save(false);
-        }
-
-        private bool Save(bool saveAs)
         {
             if (DOMScannerObj == null)
             {
@@ -188,7 +183,7 @@ namespace NGConfigTabContent
             SaveNameAndNotes();
             ApplicationManager manager = ApplicationManager.GetManager();
             string path = ConfigFileName;
-            if (saveAs || string.IsNullOrEmpty(path) || !Path.IsPathRooted(path) || ApplicationManager.GetFileType(path) != GlobalEnumerations.FileTypes.ConfigFile && ApplicationManager.GetFileType(path) != GlobalEnumerations.FileTypes.FlashDrive)
+            if (string.IsNullOrEmpty(path) || !Path.IsPathRooted(path) || ApplicationManager.GetFileType(path) != GlobalEnumerations.FileTypes.ConfigFile && ApplicationManager.GetFileType(path) != GlobalEnumerations.FileTypes.FlashDrive)
             {
                 path = NGCommonDialogs.SaveFile("Save Configuration", manager.Resources.GetSettingNode("/appconfig/settings/file/configuration/location"),
                     "Configurations (*.ngconfig)|*.ngconfig", DOMScannerObj.ConfigName + ".ngconfig");
@@ -216,12 +211,7 @@ namespace NGConfigTabContent
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            Save(false);
-        }
-
-        private void btnSaveAs_Click(object sender, RoutedEventArgs e)
-        {
-            Save(true);
+            SaveOnExit();
         }
 
         private void btnReport_Click(object sender, RoutedEventArgs e)

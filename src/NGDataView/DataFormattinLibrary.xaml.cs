@@ -8,7 +8,7 @@ using NGSolutionGlobals;
 
 namespace NGDataView
 {
-    /// <summary>The data formatting rule library: import a rule file, delete a rule.</summary>
+    /// <summary>The data formatting rule library: its rules, and import of a rule file.</summary>
     public partial class DataFormattinLibrary : UserControl
     {
         public DataFormattinLibrary()
@@ -30,22 +30,12 @@ namespace NGDataView
                 return;
             }
             Dictionary<int, ADFRule> rules;
-            GlobalEnumerations.IOReturnCodes result = ApplicationManager.GetManager().ImportADFRule(files[0], chkReplace.IsChecked == true, out rules);
+            GlobalEnumerations.IOReturnCodes result = ApplicationManager.GetManager().ImportADFRule(files[0], false, out rules);
             MessageDialog dialog = new MessageDialog();
             dialog.SetMessageDialogType(result == GlobalEnumerations.IOReturnCodes.RETURN_INVALID_DATA ? GlobalEnumerations.MessageDialogType.InvalidRuleError : GlobalEnumerations.MessageDialogType.RuleImportSuccessful, files[0]);
             dialog.Owner = ApplicationManager.GetManager().MainWindowObject as Window;
             dialog.ShowDialog();
             ShowRules();
-        }
-
-        private void btnDelete_Click(object sender, RoutedEventArgs e)
-        {
-            ADFRule rule = lbRules.SelectedItem as ADFRule;
-            if (rule != null)
-            {
-                ApplicationManager.GetManager().DeleteRule(rule.Id);
-                ShowRules();
-            }
         }
     }
 }

@@ -65,16 +65,11 @@ namespace NGSMSView
             }
         }
 
-        /// <summary>Saves the package (Save As for an untitled one); says whether it saved.</summary>
+        /// <summary>Saves the package (asking for a file for an untitled one); says whether it saved.</summary>
         public bool SaveSMSPackage()
         {
-            return Save(false);
-        }
-
-        private bool Save(bool saveAs)
-        {
             string path = Sms_Package.FileName;
-            if (saveAs || string.IsNullOrEmpty(path) || !Path.IsPathRooted(path))
+            if (string.IsNullOrEmpty(path) || !Path.IsPathRooted(path))
             {
                 path = NGCommonDialogs.SaveFile("Save SMS Package", ApplicationManager.GetManager().Resources.GetSettingNode("/appconfig/settings/file/smspackage/location"),
                     ApplicationManager.GetManager().Resources.GetSettingNode("/appconfig/settings/file/smspackage/filter"), Sms_Package.Name + ".ngsms");
@@ -105,12 +100,7 @@ namespace NGSMSView
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            Save(false);
-        }
-
-        private void btnSaveAs_Click(object sender, RoutedEventArgs e)
-        {
-            Save(true);
+            SaveSMSPackage();
         }
     }
 }

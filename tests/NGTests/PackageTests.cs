@@ -8,7 +8,10 @@ using Xunit;
 
 namespace NGTests
 {
-    /// <summary>Step 6: SMS packages and staging files.</summary>
+    /// <summary>
+    /// The SMS package and staging jobs: opening and saving packages, writing staging files to a
+    /// flash drive and reading them back as a scanner tree.
+    /// </summary>
     public class PackageTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();
@@ -27,8 +30,8 @@ namespace NGTests
             Assert.True(package.GlobalData.IsSaved);
             Assert.Equal("DS1", package.Rules.Single().Model);
             Assert.Equal(GlobalEnumerations.FileTypes.RSMFile, _Env.Manager.GetRecentFiles().Single().Type);
-            Assert.NotEqual(GlobalEnumerations.SMSPackageStates.Valid, _Env.Manager.GetSMSPackage(_Env.Write("q.ngsms", "<configuration/>"), true).Status);
-            Assert.NotEqual(GlobalEnumerations.SMSPackageStates.Valid, _Env.Manager.GetSMSPackage(_Env.Write("r.ngsms", "<smspackage><rule firmware='1'/></smspackage>"), true).Status);
+            Assert.Equal(GlobalEnumerations.SMSPackageStates.Invalid, _Env.Manager.GetSMSPackage(_Env.Write("q.ngsms", "<configuration/>"), true).Status);
+            Assert.Equal(GlobalEnumerations.SMSPackageStates.Invalid, _Env.Manager.GetSMSPackage(_Env.Write("r.ngsms", "<smspackage><rule firmware='1'/></smspackage>"), true).Status);
             Assert.Equal(GlobalEnumerations.SMSPackageStates.NotFound, _Env.Manager.GetSMSPackage(Path.Combine(_Env.Root, "none.ngsms"), true).Status);
             Assert.Single(_Env.Manager.GetRecentFiles());
         }

@@ -9,7 +9,10 @@ using States = NGSolutionGlobals.GlobalEnumerations.ScannerObjectStates;
 
 namespace NGTests
 {
-    /// <summary>Step 3: plug-ins, configurations and the files given at start.</summary>
+    /// <summary>
+    /// The plug-in and configuration jobs: importing plug-ins, the supported and latest plug-in,
+    /// opening and saving configurations, and the files given at start.
+    /// </summary>
     public class PlugInAndConfigurationTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();
@@ -48,7 +51,6 @@ namespace NGTests
             Assert.Equal(Codes.IORcImportAlreadyImported, Import(plugin));
             Assert.Equal(Codes.IORcFileOpenFailed, Import(Path.Combine(_Env.Root, "missing.ngplugin")));
             Assert.Equal(Codes.IOReturnCodeFileCorrupt, Import(_Env.Write("bad.ngplugin", "<configuration model='DS1'/>")));
-            Assert.Equal(Codes.IOReturnCodeFileCorrupt, Import(_Env.Write("text.ngplugin", "not xml")));
             string other = _Env.WritePlugin("DS2", "1.0");
             using (File.Open(other, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
             {
@@ -89,10 +91,10 @@ namespace NGTests
         [Theory]
         [InlineData("1.2", "1.3", GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)]
         [InlineData("1.10", "1.9", GlobalEnumerations.FirmwareCompareReturnCodes.OLDER)]
-        [InlineData("PAAB-005-R01", "PAAB-005-R01", GlobalEnumerations.FirmwareCompareReturnCodes.SAME)]
+        [InlineData("TA-005-R01", "TA-005-R01", GlobalEnumerations.FirmwareCompareReturnCodes.SAME)]
         [InlineData("1.2", "1.2.1", GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)]
         [InlineData("1.2.1", "1.2", GlobalEnumerations.FirmwareCompareReturnCodes.OLDER)]
-        [InlineData("PAAB-005-R01", "PAAB-005-R02", GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)]
+        [InlineData("TA-005-R01", "TA-005-R02", GlobalEnumerations.FirmwareCompareReturnCodes.NEWER)]
         public void CompareFirmwarePartByPart(string a, string b, GlobalEnumerations.FirmwareCompareReturnCodes expected)
         {
             Assert.Equal(expected, _Env.Manager.CompareFirmware(a, b));

@@ -8,7 +8,10 @@ using Xunit;
 
 namespace NGTests
 {
-    /// <summary>Steps 4 and 5: the scanners through RSMControl and the driver stand-in.</summary>
+    /// <summary>
+    /// The scanner jobs: finding the attached scanners, configuring them over USB and RS232,
+    /// loading a configuration and sending firmware.
+    /// </summary>
     public class ScannerTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();

@@ -8,7 +8,10 @@ using Xunit;
 
 namespace NGTests
 {
-    /// <summary>Step 2: settings, preferences, user data, version, vendor and help.</summary>
+    /// <summary>
+    /// The shell's jobs: settings, preferences, recent files, window info, the About box's version
+    /// and vendor texts, and help.
+    /// </summary>
     public class ShellTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();

@@ -8,7 +8,7 @@ using States = NGSolutionGlobals.GlobalEnumerations.ScannerObjectStates;
 
 namespace NGTests
 {
-    /// <summary>Steps 7 and 8: statistics, the data view and the data formatting rules.</summary>
+    /// <summary>The statistics, data view and data formatting library jobs.</summary>
     public class StatisticsAndDataTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();
@@ -115,10 +115,6 @@ namespace NGTests
             string repeat = _Env.Write("c.xml", "<rules><rule id='1' name='Upper' criteria='*' action='upper'/></rules>");
             _Env.Manager.ImportADFRule(repeat, false, out rules);
             Assert.Equal("Strip", _Env.Manager.GetRules()[1].Name);
-            _Env.Manager.ImportADFRule(repeat, true, out rules);
-            Assert.Equal("Upper", _Env.Manager.GetRules()[1].Name);
-            _Env.Manager.DeleteRule(2);
-            Assert.Equal(new[] { 1 }, _Env.Manager.GetRules().Keys);
         }
     }
 }

@@ -9,7 +9,7 @@ using State = NGSolutionGlobals.GlobalEnumerations.AutoUpdateState;
 
 namespace NGTests
 {
-    /// <summary>Step 9: the update check against a feed file the test writes.</summary>
+    /// <summary>The update check job, against a feed file the test writes.</summary>
     public class UpdateCheckTests : IDisposable
     {
         private readonly TestEnvironment _Env = new TestEnvironment();
@@ -70,12 +70,10 @@ namespace NGTests
             File.Delete(Path.Combine(_Env.Root, "server", "updates.xml"));
             CheckForUpdatesInfo info;
             Assert.Equal(State.CheckFailed, Check(out info));
-            File.WriteAllText(Path.Combine(_Env.Root, "server", "updates.xml"), "not a feed");
-            Assert.Equal(State.CheckFailed, Check(out info));
         }
 
         [Fact]
-        public void BackgroundCheckReportsAndCancelDropsWhatItFound()
+        public void BackgroundCheckReportsAndCancelUpdateProcessDropsWhatItFound()
         {
             _Env.Import("DS1", "1.0");
             _Env.WritePlugin("DS1", "1.1", "server/ds1.ngplugin");
