@@ -65,7 +65,7 @@ namespace NGSMSView
             }
         }
 
-        /// <summary>Saves the package (asking for a file for an untitled one); says whether it saved.</summary>
+        /// <summary>Saves the package (asking for a file when untitled); says whether it saved.</summary>
         public bool SaveSMSPackage()
         {
             string path = Sms_Package.FileName;
