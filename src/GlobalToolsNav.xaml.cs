@@ -239,8 +239,7 @@ namespace NGMasterPresenation
         }
 
         /// <summary>
-        /// Any exception from ShowPluginList is swallowed, so the user sees nothing when the
-        /// plug-in list fails to open.
+        /// When the plug-in list fails to open, the user is told why.
         /// </summary>
         private void mnimniGlobalNavHelpSupportedScannersPlugIns_Click(object sender, RoutedEventArgs e)
         {
@@ -248,8 +247,9 @@ namespace NGMasterPresenation
             {
                 NGApplicationManager.ApplicationManager.GetManager().ShowPluginList();
             }
-            catch
+            catch (Exception other)
             {
+                MessageBox.Show(other.Message);
             }
         }
 

@@ -369,8 +369,6 @@ namespace NGMasterPresenation
                         ((itemToProcess.Content as Grid).Children[0] as TabConfig).UpdateConfigurationTabHeader();
                         if (CloseConfigurationTab(((itemToProcess.Content as Grid).Children[0] as TabConfig), GlobalEnumerations.MessageDialogType.ApplicationClosing))
                         {
-                            // RemoveTabItem does not decrement TabCount or clear the help screen,
-                            // unlike the other branches in this loop.
                             RemoveTabItem(TabIndex);
                         }
                         else
@@ -475,6 +473,7 @@ namespace NGMasterPresenation
                                 else
                                 {
                                     SaveDialog = null;
+                                    (MasterView.Children[0] as StatisticsMasterView).StartListner();
                                     return false;
                                 }
                             }
@@ -664,6 +663,8 @@ namespace NGMasterPresenation
                 ucNGCustomTabControl.Items.RemoveAt(index);
                 TabMenuItemListView.Items.RemoveAt(index);
                 ucNGCustomTabControl.SelectedIndex = 0;
+                TabCount--;
+                NGHelpProvider.RemoveTabScreen(index);
             }
         }
         //This closes the specific tab
@@ -798,6 +799,10 @@ namespace NGMasterPresenation
                                     TabMenuItemListView.Items.RemoveAt(itemcounter);
                                     TabCount--;
                                     NGHelpProvider.RemoveTabScreen(itemcounter);
+                                }
+                                if (ucNGCustomTabControl.Items.Contains(TabItemToCheck))
+                                {
+                                    (MasterView.Children[0] as StatisticsMasterView).StartListner();
                                 }
                             }
                             else
@@ -1643,8 +1648,8 @@ namespace NGMasterPresenation
                 ApplicationManager appmgr = ApplicationManager.GetManager();
                 SMSPackage rsm = appmgr.GetSMSPackage(packagename,false);
 
-                // Any status other than Valid rejects the package with a message. An exception
-                // while reading rejects it silently.
+                // Any status other than Valid, or an exception while reading, rejects the package
+                // with a message.
                 if (rsm.Status != GlobalEnumerations.SMSPackageStates.Valid)
                 {
                     ShowInvalidSMSError(packagename);
@@ -1657,6 +1662,7 @@ namespace NGMasterPresenation
             }
             catch (Exception)
             {
+                ShowInvalidSMSError(packagename);
                 return null;
             }
         }
@@ -1719,7 +1725,10 @@ namespace NGMasterPresenation
         private void BuildNewStatisticsTabFromFile(List<string> FileName)
         {
             if (!IsValidStatsFile(FileName))
-            { return; }
+            {
+                TabCount--;
+                return;
+            }
             Guid NewGUID = Guid.NewGuid();//add guid to the tab item
             StatisticsMasterView StatsScannerScreen = new StatisticsMasterView();
             // With fewer than two entries, _ConfigurationName keeps whatever a previous tab left
@@ -1826,6 +1835,7 @@ namespace NGMasterPresenation
                 _PackageName = IsValidSMSPackage(packagename);
                 if (_PackageName == null)
                 {
+                    TabCount--;
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     return;
                 }
@@ -1902,11 +1912,11 @@ namespace NGMasterPresenation
             StackPanel PrevHeader;
             if (configname != null && configname.Length > 0)
             {
-                // A file that fails validation builds no tab, but the slot already taken in
-                // TabCount is not returned.
+                // A file that fails validation builds no tab and returns its slot in TabCount.
                 _ConfigurationName = IsValidConfiguration(configname);
                 if (_ConfigurationName == null)
                 {
+                    TabCount--;
                     return;
                 }
                 ucTabStart.RefreshRecentFiles();//Refresh the recent files.
@@ -1970,6 +1980,7 @@ namespace NGMasterPresenation
                 _PackageName = IsValidStagingPackage(packagename);
                 if (_PackageName == null)
                 {
+                    TabCount--;
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     return;
                 }
@@ -2091,6 +2102,7 @@ namespace NGMasterPresenation
                     NGHelpProvider.AddTabScreen(ucNGCustomTabControl.Items.Count - 1, HelpScreenState.ConfigandStatEnGroup);
                 }
                 else {
+                    TabCount--;
                     newTab = null;
                     ucScannnerScreen = null;
                 }
@@ -3052,7 +3064,8 @@ namespace NGMasterPresenation
 
                 if (MenuButton != null)
                 {
-                    // This adds one more handler each time it is called.
+                    // The handler is removed first so that each call leaves exactly one.
+                    MenuButton.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(MenuButton_IsVisibleChanged);
                     MenuButton.IsVisibleChanged += new DependencyPropertyChangedEventHandler(MenuButton_IsVisibleChanged);
                 }
             }

@@ -610,7 +610,9 @@ namespace NGMasterPresenation
         {
             IntPtr retInt = IntPtr.Zero;
 
-            if (WindowState == WindowState.Maximized || WindowState == WindowState.Minimized)
+            // WM_GETMINMAXINFO comes before the window changes state, so it is answered in every
+            // state; the limits it sets apply only to the maximised window.
+            if (msg == WM_GETMINMAXINFO)
             {
                 switch (msg)
                 {

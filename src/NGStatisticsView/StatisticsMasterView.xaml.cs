@@ -76,6 +76,12 @@ namespace NGStatisticsView
             _Timer.Stop();
         }
 
+        /// <summary>Follows the scanner again after StopListner.</summary>
+        public void StartListner()
+        {
+            _Timer.Start();
+        }
+
         /// <summary>Saves the counters to a file the user chooses; cancelled, nothing changes.</summary>
         public void ucStatistics_SavetoPC()
         {
