@@ -46,7 +46,7 @@ namespace NGMasterPresenation
 			this.InitializeComponent();
 		}
 
-		private void mniDebugginConsole_Click(object sender, RoutedEventArgs e)
+		private void mniDebuggingConsole_Click(object sender, RoutedEventArgs e)
 		{
 			MessageBox.Show("Debug Console Menu Hanlder (CLEAN)");
 		}
@@ -187,7 +187,7 @@ namespace NGMasterPresenation
         /// The Master menu item maps to SerialProfileSetupParent, and the Slave item below maps to
         /// SerialProfileSetupChild.
         /// </summary>
-        private void mniGlobalNavToolsSerailProfileMasterBarcode_Click(object sender, RoutedEventArgs e)
+        private void mniGlobalNavToolsSerialProfileMasterBarcode_Click(object sender, RoutedEventArgs e)
         {
             NGDialogs.ConfigPopupDialog cpd = new NGDialogs.ConfigPopupDialog();
             cpd.Owner = NGApplicationManager.ApplicationManager.GetManager().MainWindowObject as Window;
@@ -196,7 +196,7 @@ namespace NGMasterPresenation
             cpd = null;
         }
 
-        private void mniGlobalNavToolsSerailProfileSlaveBarcode_Click(object sender, RoutedEventArgs e)
+        private void mniGlobalNavToolsSerialProfileSlaveBarcode_Click(object sender, RoutedEventArgs e)
         {
             NGDialogs.ConfigPopupDialog cpd = new NGDialogs.ConfigPopupDialog();
             cpd.Owner = NGApplicationManager.ApplicationManager.GetManager().MainWindowObject as Window;
@@ -241,7 +241,7 @@ namespace NGMasterPresenation
         /// <summary>
         /// When the plug-in list fails to open, the user is told why.
         /// </summary>
-        private void mnimniGlobalNavHelpSupportedScannersPlugIns_Click(object sender, RoutedEventArgs e)
+        private void mniGlobalNavHelpSupportedScannersPlugIns_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -133,7 +133,7 @@ namespace NGMasterPresenation
                         case GlobalEnumerations.IOReturnCodes.RETURN_VALIDATION_ERROR:
                             // A config file that fails validation is reported without using up a
                             // tab slot.
-                            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new OnFileOpenErrorDelegate(ShowInvalidConfiguratinError), e.Filename);
+                            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new OnFileOpenErrorDelegate(ShowInvalidConfigurationError), e.Filename);
                             break;
                         default:
                             if (TabCount < 20)
@@ -219,7 +219,7 @@ namespace NGMasterPresenation
                     switch (e.IOCode)
                     {
                         case GlobalEnumerations.IOReturnCodes.RETURN_VALIDATION_ERROR:
-                            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new OnFileOpenErrorDelegate(ShowInvalidConfiguratinError), e.Filename);
+                            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle, new OnFileOpenErrorDelegate(ShowInvalidConfigurationError), e.Filename);
                             break;
                         default:
                             if (TabCount < 20)
@@ -409,8 +409,8 @@ namespace NGMasterPresenation
                         }
                         else
                         {
-                            //This will stop all eventhandler listners in the DiscoveredScannerList
-                            ((itemToProcess.Content as Grid).Children[0] as DiscoveredScannerList).StopListner();
+                            //This will stop all event handler listeners in the DiscoveredScannerList
+                            ((itemToProcess.Content as Grid).Children[0] as DiscoveredScannerList).StopListener();
 
                             ucNGCustomTabControl.Items.Remove(itemToProcess);
                             ucNGCustomTabControl.SelectedIndex = 0;
@@ -428,7 +428,7 @@ namespace NGMasterPresenation
                         // StatsMasterViewGrid.
                         if (((itemToProcess.Content as Grid).Children[0] as StatisticsViewScannerList).StatsScannerOpened)
                         {
-                           ((MasterView.Children[0] as StatisticsMasterView)).StopListner();                            
+                           ((MasterView.Children[0] as StatisticsMasterView)).StopListener();                            
                            if(!(MasterView.Children[0] as StatisticsMasterView).StatSC.IsSavedToPC)
                            {
                                     MessageDialog SaveDialog = new MessageDialog();
@@ -473,7 +473,7 @@ namespace NGMasterPresenation
                                 else
                                 {
                                     SaveDialog = null;
-                                    (MasterView.Children[0] as StatisticsMasterView).StartListner();
+                                    (MasterView.Children[0] as StatisticsMasterView).StartListener();
                                     return false;
                                 }
                             }
@@ -729,8 +729,8 @@ namespace NGMasterPresenation
 
                             if (ClosedOk)
                             {
-                                //This will stop all eventhandler listners in the DiscoveredScannerList
-                                (((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as DiscoveredScannerList).StopListner();
+                                //This will stop all event handler listeners in the DiscoveredScannerList
+                                (((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as DiscoveredScannerList).StopListener();
 
 
                                 ucNGCustomTabControl.Items.Remove(TabItemToCheck);
@@ -747,7 +747,7 @@ namespace NGMasterPresenation
                             Grid MasterView = (((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as StatisticsViewScannerList).StatsMasterViewGrid;
                             if ((((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as StatisticsViewScannerList).StatsScannerOpened)
                             {
-                                ((MasterView.Children[0] as StatisticsMasterView)).StopListner();
+                                ((MasterView.Children[0] as StatisticsMasterView)).StopListener();
 
                               if (!(MasterView.Children[0] as StatisticsMasterView).StatSC.IsSavedToPC)
                                 {
@@ -802,7 +802,7 @@ namespace NGMasterPresenation
                                 }
                                 if (ucNGCustomTabControl.Items.Contains(TabItemToCheck))
                                 {
-                                    (MasterView.Children[0] as StatisticsMasterView).StartListner();
+                                    (MasterView.Children[0] as StatisticsMasterView).StartListener();
                                 }
                             }
                             else
@@ -1427,9 +1427,9 @@ namespace NGMasterPresenation
                 NGCustomCloseTabPage newTab = new NGCustomCloseTabPage("Data Formatting Library");
                 newTab.TabGUID = NewGUID;
                 newTab.Template = (ControlTemplate)this.FindResource("TopRoundTab");
-                DataFormattinLibrary DataFormattingLibrarySettigns = new DataFormattinLibrary();
+                DataFormattinLibrary DataFormattingLibrarySettings = new DataFormattinLibrary();
                 newTab.Content = BuildDefaultGrid();
-                (newTab.Content as Grid).Children.Add(DataFormattingLibrarySettigns);
+                (newTab.Content as Grid).Children.Add(DataFormattingLibrarySettings);
                 ucNGCustomTabControl.Items.Add(newTab);
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.SystemIdle,
                     new OnLoadTabDelegate(AdjustTab), newTab);
@@ -1455,7 +1455,7 @@ namespace NGMasterPresenation
             MaxTabErrorDialog.ShowDialog();
             MaxTabErrorDialog = null;
         }
-        private void ShowInvalidConfiguratinError(String filename)
+        private void ShowInvalidConfigurationError(String filename)
         {
             string[] FullPathSplitted;
 
@@ -1534,7 +1534,7 @@ namespace NGMasterPresenation
             {
                 if (Temp.State == GlobalEnumerations.ScannerObjectStates.ScannerExceptionError)
                 {
-                    ShowInvalidConfiguratinError(strConfigLocation);
+                    ShowInvalidConfigurationError(strConfigLocation);
                     return null;
                 }
                 else if (Temp.State == GlobalEnumerations.ScannerObjectStates.PluginNotFoundError)
@@ -1607,7 +1607,7 @@ namespace NGMasterPresenation
                     case GlobalEnumerations.ScannerObjectStates.ScannerExceptionError:
                         if (FileName[1] != null && FileName[1] != "")
                         {
-                            ShowInvalidConfiguratinError(System.IO.Path.GetFileNameWithoutExtension(FileName[1]));
+                            ShowInvalidConfigurationError(System.IO.Path.GetFileNameWithoutExtension(FileName[1]));
                         }
                         bResult = false;
                         break;
@@ -1907,7 +1907,7 @@ namespace NGMasterPresenation
         private void BuildNewConfigTab(String configname)
         {
             Guid NewGUID;
-            TabConfig ucScannnerScreen = new TabConfig();
+            TabConfig ucScannerScreen = new TabConfig();
             NGCustomCloseTabPage newTab;
             StackPanel PrevHeader;
             if (configname != null && configname.Length > 0)
@@ -1920,12 +1920,12 @@ namespace NGMasterPresenation
                     return;
                 }
                 ucTabStart.RefreshRecentFiles();//Refresh the recent files.
-                ucScannnerScreen.IsSaved = true;
+                ucScannerScreen.IsSaved = true;
             }
             else
             {
                 _ConfigurationName = "Untitled" + ConfigTabCounter++;
-                ucScannnerScreen.IsSaved = false;
+                ucScannerScreen.IsSaved = false;
             }
             
             newTab = new NGCustomCloseTabPage(_ConfigurationName);
@@ -1933,18 +1933,18 @@ namespace NGMasterPresenation
             newTab.TabGUID = NewGUID;
             newTab.Template = (ControlTemplate)this.FindResource("TopRoundTab");//Applies the correct custom set up for each tab
 
-            ucScannnerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
-            ucScannnerScreen.ConfigFileName = _ConfigurationName;
-            ucScannnerScreen.UpdateConfigurationName +=new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
-            ucScannnerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);
+            ucScannerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
+            ucScannerScreen.ConfigFileName = _ConfigurationName;
+            ucScannerScreen.UpdateConfigurationName +=new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
+            ucScannerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);
 
             newTab.Content = BuildDefaultGrid();
-            (newTab.Content as Grid).Children.Add(ucScannnerScreen);
+            (newTab.Content as Grid).Children.Add(ucScannerScreen);
             // The DOM is loaded only after the screen is inside its Grid.
             if (configname != null && configname.Length > 0)
             {
                 //Load DOM.
-                ucScannnerScreen.LoadDOM(configname);
+                ucScannerScreen.LoadDOM(configname);
             }
 
             //Hide the header on the tab selected
@@ -2051,7 +2051,7 @@ namespace NGMasterPresenation
         {
             //Setup the tabitem
             Guid NewGUID = Guid.NewGuid();//add guid to the tab item            
-            TabConfig ucScannnerScreen = new TabConfig();
+            TabConfig ucScannerScreen = new TabConfig();
 
 
             // scanner.ConfigName is read before the null check further down, so a null scanner
@@ -2064,24 +2064,24 @@ namespace NGMasterPresenation
             {
                 _ConfigurationName = "Untitled_USB";
             }
-            ucScannnerScreen.IsSaved = false;
-            ucScannnerScreen.IsLoadedFromScanner = true;
+            ucScannerScreen.IsSaved = false;
+            ucScannerScreen.IsLoadedFromScanner = true;
             NGCustomCloseTabPage newTab = new NGCustomCloseTabPage(_ConfigurationName);
             newTab.TabGUID = NewGUID;
             newTab.Template = (ControlTemplate)this.FindResource("TopRoundTab");//Applies the correct custom set up for each tab
-            ucScannnerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
-            ucScannnerScreen.ConfigFileName = _ConfigurationName;
-            ucScannnerScreen.UpdateConfigurationName += new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
-            ucScannnerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);
+            ucScannerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
+            ucScannerScreen.ConfigFileName = _ConfigurationName;
+            ucScannerScreen.UpdateConfigurationName += new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
+            ucScannerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);
 
             newTab.Content = BuildDefaultGrid();
-            (newTab.Content as Grid).Children.Add(ucScannnerScreen);
+            (newTab.Content as Grid).Children.Add(ucScannerScreen);
 
             if (scanner != null)
             {
                 // When LoadDOM fails, the tab is never added, so no menu entry or help screen
                 // exists for it.
-                if (ucScannnerScreen.LoadDOM(scanner))
+                if (ucScannerScreen.LoadDOM(scanner))
                 {
                     //Hide the header on the tab selected
                     if (ucNGCustomTabControl.Items.Count > 1)
@@ -2104,7 +2104,7 @@ namespace NGMasterPresenation
                 else {
                     TabCount--;
                     newTab = null;
-                    ucScannnerScreen = null;
+                    ucScannerScreen = null;
                 }
             }
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
@@ -2118,7 +2118,7 @@ namespace NGMasterPresenation
         {
             //Setup the tabitem
             Guid NewGUID = Guid.NewGuid();//add guid to the tab item            
-            TabConfig ucScannnerScreen = new TabConfig();
+            TabConfig ucScannerScreen = new TabConfig();
 
 
             if (scanner.ConfigName.Trim() != "")
@@ -2129,23 +2129,23 @@ namespace NGMasterPresenation
             {
                 _ConfigurationName = "Untitled_RS232";
             }
-            ucScannnerScreen.IsSaved = false;
-            ucScannnerScreen.IsLoadedFromScanner = true;
+            ucScannerScreen.IsSaved = false;
+            ucScannerScreen.IsLoadedFromScanner = true;
             NGCustomCloseTabPage newTab = new NGCustomCloseTabPage(_ConfigurationName);
             newTab.TabGUID = NewGUID;
             newTab.Template = (ControlTemplate)this.FindResource("TopRoundTab");//Applies the correct custom set up for each tab
            
-            ucScannnerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
-            ucScannnerScreen.ConfigFileName = _ConfigurationName;
-            ucScannnerScreen.UpdateConfigurationName +=new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
-            ucScannnerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);           
+            ucScannerScreen.TabGUID = NewGUID;//add guid to the configuration tab for getting these errors
+            ucScannerScreen.ConfigFileName = _ConfigurationName;
+            ucScannerScreen.UpdateConfigurationName +=new TabConfig.UpdateConfigurationNameDelegate(NewConfigTab_UpdateConfigurationName);
+            ucScannerScreen.RefreshRecentFiles += new TabConfig.RefreshRecentFileDelegate(NewConfigTab_RefreshRecentFiles);           
 
             newTab.Content = BuildDefaultGrid();
-            (newTab.Content as Grid).Children.Add(ucScannnerScreen);
+            (newTab.Content as Grid).Children.Add(ucScannerScreen);
 
             if (scanner != null)
             {
-                if (ucScannnerScreen.LoadDOM(scanner))
+                if (ucScannerScreen.LoadDOM(scanner))
                 {
                     //Hide the header on the tab selected
                     if (ucNGCustomTabControl.Items.Count > 1)
@@ -2168,7 +2168,7 @@ namespace NGMasterPresenation
                 else
                 {
                     newTab = null;
-                    ucScannnerScreen = null;
+                    ucScannerScreen = null;
                 }
             }
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
@@ -2451,7 +2451,7 @@ namespace NGMasterPresenation
             {
                 FindScannerFlow findflow = new FindScannerFlow();
                 DialogShowingConfigLoad = new ConfigPopupDialog();
-                findflow.Conntext = GlobalEnumerations.ScannerContext.DeviceConfigurator;
+                findflow.Context = GlobalEnumerations.ScannerContext.DeviceConfigurator;
                 findflow.Mode = GlobalEnumerations.FindScannerMode.ShowAll;
                 findflow.ConfigurationFile = FileName;
                 findflow.ScannerObject = DOMObject;
@@ -2502,7 +2502,7 @@ namespace NGMasterPresenation
             {
                 if (ucConfigurationScanner.State == GlobalEnumerations.ScannerObjectStates.ScannerExceptionError)
                 {
-                    ShowInvalidConfiguratinError(strConfigLocation);
+                    ShowInvalidConfigurationError(strConfigLocation);
                     return;
                 }
                 else if (ucConfigurationScanner.State == GlobalEnumerations.ScannerObjectStates.PluginNotFoundError)

@@ -301,7 +301,7 @@ namespace NGMasterPresenation
             _InfoCheckForUpdates = new NGSolutionGlobals.CheckForUpdatesInfo();
             _AutoCheckUpdates = new AutoCheckForUpdates();
             _AutoCheckUpdates.CancelCheckForUpdates();
-            StartAutoUpdateListners();
+            StartAutoUpdateListeners();
             _InfoCheckForUpdates.UpdateType = NGSolutionGlobals.GlobalEnumerations.CheckForUpdatesType.CheckForAllUpdates;
             _AutoCheckUpdates.UpdateInfo = _InfoCheckForUpdates;
             // This is set through UpdateInfo after the assignment, so it changes the same object
@@ -310,11 +310,11 @@ namespace NGMasterPresenation
             _AutoCheckUpdates.StartAutoCheckForUpdates();
         }
 
-        private void StartAutoUpdateListners() {
+        private void StartAutoUpdateListeners() {
             _AutoCheckUpdates.AutoUpdateCheckCompleteEvent += new AutoCheckForUpdates.AutoUpdateCheckCompleteEventHandler(OnUpdateCheckComplete);
         }
 
-        private void StopAutoUpdateListners() {
+        private void StopAutoUpdateListeners() {
             _AutoCheckUpdates.AutoUpdateCheckCompleteEvent -= new AutoCheckForUpdates.AutoUpdateCheckCompleteEventHandler(OnUpdateCheckComplete);
         }
 
@@ -326,7 +326,7 @@ namespace NGMasterPresenation
 
         private void CheckForUpdatesComplete(AutoUpdateCheckEventArgs Args) {
             // The handler is detached first, so each run reacts to one completion only.
-            StopAutoUpdateListners();
+            StopAutoUpdateListeners();
             if (Args.UpdateState == GlobalEnumerations.AutoUpdateState.UpdatesAreAvailable) {
                 MessageDialog Dialog = new MessageDialog();
                 Dialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.AutoUpdateCheckComplete, Args);

@@ -79,7 +79,7 @@ namespace NGDiscoveredScannerListContent
         }
 
         /// <summary>Stops following the scanners.</summary>
-        public void StopListner()
+        public void StopListener()
         {
             RSMControl control = ApplicationManager.GetManager().RSMControl;
             control.ScannersChanged -= Control_ScannersChanged;

@@ -107,7 +107,7 @@ namespace NGSolutionGlobals
 
     public class FindScannerFlow
     {
-        public GlobalEnumerations.ScannerContext Conntext { get; set; }
+        public GlobalEnumerations.ScannerContext Context { get; set; }
         public GlobalEnumerations.FindScannerMode Mode { get; set; }
         public string ConfigurationFile { get; set; }
         public Scanner ScannerObject { get; set; }

@@ -71,13 +71,13 @@ namespace NGStatisticsView
         }
 
         /// <summary>Stops following the scanner.</summary>
-        public void StopListner()
+        public void StopListener()
         {
             _Timer.Stop();
         }
 
-        /// <summary>Follows the scanner again after StopListner.</summary>
-        public void StartListner()
+        /// <summary>Follows the scanner again after StopListener.</summary>
+        public void StartListener()
         {
             _Timer.Start();
         }
