@@ -428,7 +428,7 @@ namespace NGMasterPresenation
                         // StatsMasterViewGrid.
                         if (((itemToProcess.Content as Grid).Children[0] as StatisticsViewScannerList).StatsScannerOpened)
                         {
-                           ((MasterView.Children[0] as StatisticsMasterView)).StopListener();                            
+                           (MasterView.Children[0] as StatisticsMasterView).StopListener();                            
                            if(!(MasterView.Children[0] as StatisticsMasterView).StatSC.IsSavedToPC)
                            {
                                     MessageDialog SaveDialog = new MessageDialog();
@@ -747,7 +747,7 @@ namespace NGMasterPresenation
                             Grid MasterView = (((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as StatisticsViewScannerList).StatsMasterViewGrid;
                             if ((((TabItemToCheck as NGCustomCloseTabPage).Content as Grid).Children[0] as StatisticsViewScannerList).StatsScannerOpened)
                             {
-                                ((MasterView.Children[0] as StatisticsMasterView)).StopListener();
+                                (MasterView.Children[0] as StatisticsMasterView).StopListener();
 
                               if (!(MasterView.Children[0] as StatisticsMasterView).StatSC.IsSavedToPC)
                                 {
@@ -3074,8 +3074,6 @@ namespace NGMasterPresenation
         private void CreateSelectionMenu(String caption)
         {
             ListViewItem tpl = new NGListViewItem(caption);
-            TextBlock tp = new TextBlock();
-            tp.Text = caption;
             tpl.Style = (Style)FindResource("TaMenuItemList");
             TabMenuItemListView.Items.Add(tpl);
         }

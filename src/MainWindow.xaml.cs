@@ -114,7 +114,7 @@ namespace NGMasterPresenation
             // This must run before ShowTitleValue, which copies the title label into the window
             // Title.
             if (ApplicationManager.GetManager().IsOEM) {
-                this.imgLogo.Source = ApplicationManager.GetManager().GetVendorImage("CompanyLogo-Utility") as ImageSource;
+                this.imgLogo.Source = ApplicationManager.GetManager().GetVendorImage("CompanyLogo-Utility");
                 this.lblApplicationTitle.Content = ApplicationManager.GetManager().GetVendorText("product-name");
             }
         }
@@ -280,7 +280,7 @@ namespace NGMasterPresenation
             MessageDialog Dialog = new MessageDialog();
 
             Dialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.FirstRunCheckForUpdatesMsgDlg, null);
-            Dialog.Owner = this as Window;
+            Dialog.Owner = this;
             Dialog.ShowDialog();
 
             if (Dialog.ActionType == GlobalEnumerations.MessageActionType.ActionOK)
@@ -330,7 +330,7 @@ namespace NGMasterPresenation
             if (Args.UpdateState == GlobalEnumerations.AutoUpdateState.UpdatesAreAvailable) {
                 MessageDialog Dialog = new MessageDialog();
                 Dialog.SetMessageDialogType(GlobalEnumerations.MessageDialogType.AutoUpdateCheckComplete, Args);
-                Dialog.Owner = this as Window;
+                Dialog.Owner = this;
                 Dialog.ShowDialog();
 
                 // If the user declines the offered updates, the manager's update process is
@@ -559,7 +559,7 @@ namespace NGMasterPresenation
             {
                 // The chosen command is posted as WM_SYSCOMMAND so that Windows carries out move,
                 // size, minimise or close exactly as it would from the real title bar.
-                PostMessage(this.Handle, WM_SYSCOMMAND, (IntPtr)command, systemMenuHandle);
+                PostMessage(this.Handle, WM_SYSCOMMAND, command, systemMenuHandle);
             }
             //show context menu usign Trackpopupmenu of Windows
         }
