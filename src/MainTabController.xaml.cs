@@ -2247,7 +2247,7 @@ namespace NGMasterPresenation
         }
         #endregion
 
-        #region Global Config Menu Hanlers
+        #region Global Config Menu Handlers
 
         public void ModifyConnectedScanners()
         {
@@ -3000,11 +3000,11 @@ namespace NGMasterPresenation
         }
         #endregion
 
-        #region Global Config Menu Handlutities
+        #region Global Config Menu Utilities
         /// <summary>
         /// TabCount begins at 1 to count the Start tab, and every open path refuses a new tab once
-        /// it reaches 20. It is incremented before the tab is built, so a build that rejects its
-        /// file still leaves the count raised.
+        /// it reaches 20. It is incremented before the tab is built, and a build that rejects its
+        /// file lowers it again.
         /// </summary>
         public int TabCount
         {
@@ -3074,13 +3074,13 @@ namespace NGMasterPresenation
         private void CreateSelectionMenu(String caption)
         {
             ListViewItem tpl = new NGListViewItem(caption);
-            tpl.Style = (Style)FindResource("TaMenuItemList");
+            tpl.Style = (Style)FindResource("TabMenuItemList");
             TabMenuItemListView.Items.Add(tpl);
         }
         private void CreateSelectionMenu(String caption, String prefix)
         {
             NGListViewItem tpl = new NGListViewItem(caption, prefix);
-            tpl.Style = (Style)FindResource("TaMenuItemList");
+            tpl.Style = (Style)FindResource("TabMenuItemList");
             TabMenuItemListView.Items.Add(tpl);
         }
 
